@@ -22,8 +22,8 @@ namespace lwftp
         public int Process()
         {
             // outputPath is resolved under the executable's directory; trailing backslashes are
-            // trimmed so exactly one separator joins the parts.
-            foreach (string filePath in Directory.EnumerateFiles(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\') + '\\' + template.outputPath.TrimEnd('\\') + '\\'))
+            // trimmed and the parts are joined with the platform's separator.
+            foreach (string filePath in Directory.EnumerateFiles(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\') + Path.DirectorySeparatorChar + template.outputPath.TrimEnd('\\') + Path.DirectorySeparatorChar))
             {
                 // fileMask is a regular expression, not a wildcard pattern, and an unanchored
                 // pattern matches anywhere in the name.
