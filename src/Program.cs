@@ -21,7 +21,7 @@ namespace lwftp
 
                         // Template lookup is case-insensitive; exactly one argument, the template
                         // name, is accepted.
-                        lwsetting selectedTemplate = settings.templates.Find(args[0]) ?? null;
+                        lwsetting selectedTemplate = settings.templates.Find(args[0]);
                         if (selectedTemplate != null)
                         {
                             fileTransfer transfer = new fileTransfer(selectedTemplate, events);
