@@ -32,7 +32,7 @@ namespace lwftp
                     fileitem item = new fileitem();
                     item.filename = Path.GetFileName(filePath);
                     item.path = filePath;
-                    item.timestamp = Directory.GetCreationTime(filePath);
+                    item.timestamp = File.GetCreationTime(filePath);
                     files.Add(item);
                 }
             }
